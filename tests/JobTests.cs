@@ -1,0 +1,76 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static Game;
+
+/// <summary>
+/// One test a job, each as a player would go through it.
+/// </summary>
+public class JobTests
+{
+    [Fact]
+    public void TitleScreenStartsTheGame()
+    {
+        Start();
+        Assert.Equal("Press ENTER to start.", Line(Run("look"), "Canvas/Instructions"));
+        Assert.StartsWith("W", Line(Run("key enter", "wait 0.2"), "Interlude/Story"));
+
+        Start(options: new[] { "--gamepad" });
+        Assert.Equal("Press START to start.", Line(Run("look"), "Canvas/Instructions"));
+
+        Start(options: new[] { "--platform", "Android" });
+        Assert.Equal("Tap to continue.", Line(Run("look"), "Canvas/Instructions"));
+        Assert.Contains("Interlude/Story", Run("click Tap", "wait 0.2"));
+    }
+
+    [Fact]
+    public void IntroTypesWhilePausedThenOpensThePicker()
+    {
+        Start();
+        string look = Run("key enter", "wait 0.5");
+        Assert.Equal(0, Time.timeScale);
+        Assert.Equal("Welc", Line(look, "Interlude/Story"));
+        Assert.StartsWith("I", Line(Run("key enter", "wait 0.2"), "Interlude/Story"));
+        for (int line = 0; line < 14; line++) look = Run("key enter", "wait 0.2");
+        Assert.DoesNotContain("Interlude/Story", look);
+        Assert.Equal(new[] { "Hare", "Bat", "Toad" }, look.Split('\n').Where(l => l.Contains("/Name: ")).Select(l => l.Split(": ")[1].Trim()));
+        Assert.Contains("Description: Quick on its feet, quicker to run.", look);
+        Assert.Contains("Ability: Adrenaline Rush", look);
+    }
+
+    [Fact]
+    public void PickingAMorphShapesThePlayer()
+    {
+        Start();
+        Play("Toad");
+        string look = Run("look");
+        Assert.DoesNotContain("Evolution picker", look);
+        Assert.Equal("Toad", Line(look, "World/Player/Nametag"));
+        Assert.Equal("25/25", Line(look, "HUD/Health/Label"));
+        Assert.Equal("25/25", Line(look, "HUD/Stamina/Label"));
+        Assert.Equal("Spit poison ready.", Line(look, "HUD/Ability"));
+        Assert.Equal(1, Time.timeScale);
+    }
+
+    [Fact]
+    public void MovingAndStances()
+    {
+        Start();
+        Beast player = Play();
+        Assert.Equal("Hunting", Line(Run("key q"), "HUD/Stance"));
+        Assert.Equal("Running", Line(Run("key leftShift"), "HUD/Stance"));
+        int stamina = player.Stamina;
+        Run("wait 1.5");
+        Assert.True(player.Stamina < stamina);
+        player.Stamina = 1;
+        Assert.Equal("Walking", Line(Run("wait 1.1"), "HUD/Stance"));
+        stamina = player.Stamina;
+        Run("wait 1.1");
+        Assert.True(player.Stamina > stamina);
+
+        float x = player.transform.position.x;
+        Run("move 1 0", "wait 2", "move 0 0");
+        Assert.True(player.transform.position.x > x + 3);
+        Assert.Equal(player.transform.position.x, Camera.main.transform.position.x);
+    }
+}
