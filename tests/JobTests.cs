@@ -57,20 +57,19 @@ public class JobTests
     {
         Start();
         Beast player = Play();
+        Run("move 0 1", "wait 1", "move 0 0");
+        Assert.True(player.transform.position.y > 1.5f);
+        Assert.Equal(player.transform.position.y, Camera.main.transform.position.y);
+
         Assert.Equal("Hunting", Line(Run("key q"), "HUD/Stance"));
         Assert.Equal("Running", Line(Run("key leftShift"), "HUD/Stance"));
         int stamina = player.Stamina;
-        Run("wait 1.5");
+        Run("wait 1.1");
         Assert.True(player.Stamina < stamina);
         player.Stamina = 1;
         Assert.Equal("Walking", Line(Run("wait 1.1"), "HUD/Stance"));
         stamina = player.Stamina;
         Run("wait 1.1");
         Assert.True(player.Stamina > stamina);
-
-        float x = player.transform.position.x;
-        Run("move 1 0", "wait 2", "move 0 0");
-        Assert.True(player.transform.position.x > x + 3);
-        Assert.Equal(player.transform.position.x, Camera.main.transform.position.x);
     }
 }
