@@ -78,7 +78,7 @@ public static class Scenes
 
         // Enemies ring the world's centre, one ring a tier.
         int number = 0;
-        foreach (var (count, distance) in new[] { (6, 10f), (4, 40f), (3, 70f) })
+        foreach (var (count, distance) in new[] { (6, 15f), (4, 45f), (3, 75f) })
             for (int i = 0; i < count; i++)
             {
                 float angle = i * 2 * MathF.PI / count;

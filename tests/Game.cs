@@ -1,3 +1,4 @@
+using Math = System.Math;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -35,6 +36,20 @@ public static class Game
         Run("click " + morph, "wait 1.6");
         return Player;
     }
+
+    /// <summary>Holds the move keys toward a creature, as a player would, until it is gone.</summary>
+    public static void Chase(Beast target, float seconds)
+    {
+        for (float time = 0; time < seconds && target.gameObject.activeSelf && Player; time += 0.1f)
+        {
+            Vector3 way = target.transform.position - Player.transform.position;
+            Run($"move {Toward(way.x, way)} {Toward(way.y, way)}", "wait 0.1");
+        }
+        Run("move 0 0");
+    }
+
+    private static int Toward(float part, Vector3 way) =>
+        Math.Abs(part) * 2 < Math.Max(Math.Abs(way.x), Math.Abs(way.y)) ? 0 : Math.Sign(part);
 
     public static Beast Player => Object.FindObjectsOfType<Beast>().FirstOrDefault(beast => beast.GetComponent<PlayerController>());
 

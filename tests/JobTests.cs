@@ -72,4 +72,52 @@ public class JobTests
         Run("wait 1.1");
         Assert.True(player.Stamina > stamina);
     }
+
+    [Fact]
+    public void SpecialAbilities()
+    {
+        Start();
+        Beast toad = Play("Toad");
+        toad.transform.position = new Vector3(300, 300, 0);
+        Assert.Equal("Spit poison ready.", Line(Run("key space"), "HUD/Ability"));
+        toad.transform.position = Vector3.zero;
+        Assert.Equal("Cooldown: 10", Line(Run("key space"), "HUD/Ability"));
+        Assert.Single(Object.FindObjectsOfType<BeastProjectile>());
+        Run("wait 3");
+        Assert.Empty(Object.FindObjectsOfType<BeastProjectile>());
+        Assert.Contains(Creatures(), beast => beast.GetComponent<SpriteRenderer>().color.g == 1f && beast.Health < beast.MaximumHealth);
+
+        Run("wait 8", "evolve", "click Owl", "wait 1.6", "key space");
+        Assert.Single(Object.FindObjectsOfType<SpriteRenderer>(), sprite => sprite.name == "Screech effect(Clone)");
+        Assert.Contains(Creatures(), beast => beast.GetComponent<SpriteRenderer>().color.r == 0.7f);
+
+        Run("wait 10", "evolve", "click Bear", "wait 1.6");
+        for (int line = 0; line < 7; line++) Run("key enter", "wait 0.2");
+        Assert.Equal("Cooldown: 10", Line(Run("key space"), "HUD/Ability"));
+        Assert.Equal(new Color(1f, 0.54f, 0.47f), Player.GetComponent<SpriteRenderer>().color);
+        Run("wait 3.6");
+        Assert.Equal(Color.white, Player.GetComponent<SpriteRenderer>().color);
+        Assert.Equal("Adrenaline rush ready.", Line(Run("wait 7"), "HUD/Ability"));
+    }
+
+    [Fact]
+    public void FightsAndDevouring()
+    {
+        Start();
+        Beast player = Play("Hare");
+        Beast prey = Enemy("Enemy 1");
+        Run("key q");
+        Chase(prey, 20);
+        Assert.Same(player, prey.DevouredBy);
+        Assert.Contains(prey, player.devoured);
+        string look = Run("look");
+        Assert.Contains("Text popup(Clone): Strong Attack", look);
+        Assert.Equal("10/40", Line(look, "HUD/Fullness/Label"));
+        Assert.Single(Object.FindObjectsOfType<SpriteUIMovement>(), spirit => spirit.transform.parent.name == "Spirit zone");
+        Run("wait 1");
+        Assert.True(player.EssencePoints > 0);
+        Assert.Equal(10, player.EssencePoints + player.Fullness);
+    }
+
+    private static Beast[] Creatures() => Object.FindObjectsOfType<Beast>().Where(beast => beast != Player).ToArray();
 }
