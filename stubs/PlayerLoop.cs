@@ -23,7 +23,11 @@ namespace UnityEngine
         /// <summary>Forgets every object, wait and setting, as a fresh start of the player does.</summary>
         public static void Reset()
         {
-            foreach (var go in objects) go.destroyed = true;
+            foreach (var go in objects)
+            {
+                go.destroyed = true;
+                foreach (var c in go.components) c.destroyed = true;
+            }
             objects.Clear();
             destroyQueue.Clear();
             waits.Clear();

@@ -119,5 +119,34 @@ public class JobTests
         Assert.Equal(10, player.EssencePoints + player.Fullness);
     }
 
+    [Fact]
+    public void EnemiesRespawnAndUseAbilitiesInHardMode()
+    {
+        Start();
+        Beast player = Play();
+        Run("evolve", "click Wolf", "wait 1.6", "key q");
+        Beast prey = Enemy("Enemy 2");
+        Chase(prey, 20);
+        Assert.Same(player, prey.DevouredBy);
+        Run("wait 40");
+        Assert.False(prey.gameObject.activeSelf);
+        bool carried = false;
+        for (int step = 0; step < 100 && !prey.gameObject.activeSelf; step++)
+        {
+            Run("wait 0.5");
+            carried |= Object.FindObjectsOfType<MapSpirit>().Any();
+        }
+        Assert.True(carried);
+        Assert.True(prey.gameObject.activeSelf);
+        Assert.True((prey.transform.position - new Vector3(7.5f, 12.99f, 0)).magnitude < 2);
+        Assert.DoesNotContain(prey, player.devoured);
+
+        Start(savedWin: true);
+        Run("click Hard mode");
+        Play();
+        Run("wait 13");
+        Assert.Contains(Creatures(), beast => Line(Run("look"), "World/" + beast.name + "/Ability").StartsWith("Cooldown"));
+    }
+
     private static Beast[] Creatures() => Object.FindObjectsOfType<Beast>().Where(beast => beast != Player).ToArray();
 }
