@@ -71,7 +71,7 @@ public static class Program
                 return;
             default:
                 DebugLogConsole.ExecuteCommand(line);
-                return;
+                break;
         }
         PlayerLoop.RunFrame(FrameTime);
     }

@@ -55,6 +55,10 @@ public static class Game
 
     public static Beast Enemy(string name) => Object.FindObjectsOfType<Beast>().First(beast => beast.name == name);
 
+    /// <summary>The names of the morphs the evolution picker offers.</summary>
+    public static string[] Options(string look) =>
+        look.Split('\n').Where(line => line.Contains("/Name: ")).Select(line => line.Split(": ")[1].Trim()).ToArray();
+
     public static string Line(string look, string path) =>
         look.Split('\n').FirstOrDefault(line => line.StartsWith(path))?.Substring(path.Length).Trim(':', ' ', '\r');
 }

@@ -1,5 +1,10 @@
+using System;
+using System.IO;
 using System.Linq;
+using UnityEngine.Experimental.Rendering.Universal;
+using UnityEngine.UI;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 using static Game;
 
@@ -33,7 +38,7 @@ public class JobTests
         Assert.StartsWith("I", Line(Run("key enter", "wait 0.2"), "Interlude/Story"));
         for (int line = 0; line < 14; line++) look = Run("key enter", "wait 0.2");
         Assert.DoesNotContain("Interlude/Story", look);
-        Assert.Equal(new[] { "Hare", "Bat", "Toad" }, look.Split('\n').Where(l => l.Contains("/Name: ")).Select(l => l.Split(": ")[1].Trim()));
+        Assert.Equal(new[] { "Hare", "Bat", "Toad" }, Options(look));
         Assert.Contains("Description: Quick on its feet, quicker to run.", look);
         Assert.Contains("Ability: Adrenaline Rush", look);
     }
@@ -147,6 +152,181 @@ public class JobTests
         Run("wait 13");
         Assert.Contains(Creatures(), beast => Line(Run("look"), "World/" + beast.name + "/Ability").StartsWith("Cooldown"));
     }
+
+    [Fact]
+    public void EvolvingToTheHighestTierAscends()
+    {
+        Start();
+        Beast player = Play();
+        player.EssencePoints = 20;
+        Assert.Equal(new[] { "Wolf", "Owl", "Viper" }, Options(Run("wait 0.02")));
+        Assert.Equal(0, player.EssencePoints);
+        Run("click Wolf", "wait 1.6");
+        player.EssencePoints = 40;
+        Run("click Bear", "wait 1.6");
+        Assert.True(player.Ascendant);
+        Assert.StartsWith("N", Line(Run("look"), "Interlude/Story"));
+        for (int line = 0; line < 7; line++) Run("key enter", "wait 0.2");
+        player.MorphIntoType(Scenes.Morphs[7]);
+        Assert.DoesNotContain("Interlude/Story", Run("wait 1.6"));
+
+        Beast prey = Enemy("Enemy 2");
+        Chase(prey, 20);
+        Assert.Same(player, prey.DevouredBy);
+        int last = player.EssencePoints, gain = 0;
+        player.EssencePointsChanged += (sender, essence) => (gain, last) = (Math.Max(gain, essence - last), essence);
+        Run("wait 86");
+        Assert.Equal(50, gain);
+        Assert.False(prey.gameObject.activeSelf);
+        Assert.Empty(Object.FindObjectsOfType<SpriteUIMovement>());
+    }
+
+    [Fact]
+    public void DeathAndEscape()
+    {
+        Start();
+        Beast player = Play("Bat");
+        player.EssencePoints = 10;
+        for (int step = 0; step < 60 && player.gameObject.activeSelf; step++) Run("wait 0.5");
+        Beast killer = player.DevouredBy;
+        Run("wait 2");
+        Assert.Equal((Vector2) killer.transform.position, (Vector2) Camera.main.transform.position);
+        string look = Run("wait 2.1");
+        Assert.StartsWith("It", Line(look, "Interlude/Story"));
+        Assert.Equal("Essence: 10", Line(look, "Escape sequence(Clone)/Spirit/Essence"));
+        SpiritController spirit = Object.FindObjectOfType<SpiritController>();
+        for (int line = 0; line < 3; line++) Run("key enter", "wait 0.2");
+        Run("wait 4");
+        Assert.True(spirit.Essence < 10);
+        Run("move 1 0");
+        for (int step = 0; step < 300 && spirit; step++) Run("wait 0.02");
+        Run("move 0 0");
+        Assert.False(spirit);
+        Assert.Equal(spirit.Essence, player.EssencePoints);
+        Assert.Single(Object.FindObjectsOfType<MapSpirit>());
+        for (int step = 0; step < 30 && !player.gameObject.activeSelf; step++) Run("wait 0.5");
+        Assert.Equal(Vector3.zero, player.transform.position);
+        Assert.Equal(new[] { "Hare", "Bat", "Toad" }, Options(Run("look")));
+
+        Run("click Bat", "wait 1.6");
+        for (int step = 0; step < 60 && player.gameObject.activeSelf; step++) Run("wait 0.5");
+        look = Run("wait 4.2");
+        Assert.True(Object.FindObjectOfType<SpiritController>());
+        Assert.DoesNotContain("Interlude/Story", look);
+    }
+
+    [Fact]
+    public void VictoryIsSavedAndOffersHardMode()
+    {
+        Start();
+        Beast player = Play();
+        player.EssencePoints = 1501;
+        Run("click Wolf");
+        Assert.Single(Object.FindObjectsOfType<IncreaseInSize>());
+        Assert.StartsWith("F", Line(Run("wait 8.2"), "Interlude/Story"));
+        for (int line = 0; line < 6; line++) Run("key enter", "wait 0.2");
+        Assert.Equal("Thanks for playing.", Line(Run("wait 0.1"), "Canvas/Credits"));
+
+        Program.Start();
+        Run("click Hard mode");
+        Assert.True(StateManager.Instance.HardMode);
+    }
+
+    [Fact]
+    public void AudioLevelsAreSavedAndApplied()
+    {
+        Start();
+        Play();
+        Run("click Menu");
+        Assert.Equal(1, Object.FindObjectsOfType<Slider>().Single(slider => slider.name == "Master").value);
+        Run("slide Master 0.5");
+        Assert.Equal(-6.02, Volume("masterVolume"), 2);
+
+        Program.Start();
+        Run("key enter", "wait 0.2", "click Menu");
+        Assert.Equal(-6.02, Volume("masterVolume"), 2);
+        Assert.Equal(0, Volume("musicVolume"), 2);
+        Assert.Equal(0.5f, Object.FindObjectsOfType<Slider>().Single(slider => slider.name == "Master").value);
+    }
+
+    [Fact]
+    public void PauseMenuPausesAndExits()
+    {
+        Start();
+        Play();
+        Run("click Menu");
+        Assert.Equal(0, Time.timeScale);
+        Run("click Resume");
+        Assert.Equal(1, Time.timeScale);
+        bool quit = false;
+        Action onQuit = () => quit = true;
+        Application.quitting += onQuit;
+        Run("click Menu", "click Exit");
+        Application.quitting -= onQuit;
+        Assert.True(quit);
+    }
+
+    [Fact]
+    public void DebugConsoleCommands()
+    {
+        Start();
+        Play();
+        TextWriter console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        Run("dance");
+        Console.SetOut(console);
+        Assert.Contains("evolve: Causes the player to evolve", output.ToString());
+        Assert.Contains("win: Ends the game in player victory.", output.ToString());
+        Assert.Contains("clearData: Erases all stored data.", output.ToString());
+
+        Assert.Equal(new[] { "Wolf", "Owl", "Viper" }, Options(Run("evolve")));
+        Run("win");
+        Assert.True(PlayerPrefs.HasKey("WonGame"));
+        Assert.Single(Object.FindObjectsOfType<IncreaseInSize>());
+        Run("clearData");
+        Assert.False(PlayerPrefs.HasKey("WonGame"));
+        Assert.Empty(File.ReadAllText("PlayerPrefs.txt"));
+    }
+
+    [Fact]
+    public void EffectsAndMobileOnlyObjects()
+    {
+        Start();
+        Beast player = Play();
+        Assert.Empty(Object.FindObjectsOfType<MobileOnly>());
+        Run("evolve", "click Wolf", "wait 1.6");
+        player.Health -= 5;
+        TextPopup popup = Object.FindObjectsOfType<TextPopup>().Single(text => text.uiText.text == "-5");
+        Image bar = Object.FindObjectsOfType<Image>().Single(fill => fill.transform.parent.name == "Health");
+        float y = popup.transform.position.y;
+        float gap = Math.Abs(bar.fillAmount - 0.875f);
+        Run("wait 0.5");
+        Assert.True(popup.transform.position.y > y && popup.uiText.color.a < 1);
+        Assert.InRange(Math.Abs(bar.fillAmount - 0.875f), 0.001f, gap * 0.9f);
+        Run("wait 0.8");
+        Assert.False(popup);
+
+        Enemy("Enemy 3").Health = 0;
+        Light2D dissolve = Object.FindObjectOfType<FadingLight>().GetComponent<Light2D>();
+        Run("wait 0.5");
+        Assert.InRange(dissolve.intensity, 0.5f, 0.99f);
+
+        Light2D day = Object.FindObjectOfType<DayCycle>().GetComponent<Light2D>();
+        float light = day.intensity;
+        Run("wait 10");
+        Assert.True(day.intensity < light);
+        light = day.intensity;
+        Run("wait 40");
+        Assert.True(day.intensity > light);
+
+        Start(options: new[] { "--platform", "Android" });
+        Run("click Tap", "wait 0.1");
+        Assert.Single(Object.FindObjectsOfType<MobileOnly>());
+        Assert.Equal(new Vector2(324f, -98.78f), Object.FindObjectOfType<RepositionOnMobile>().GetComponent<RectTransform>().anchoredPosition);
+    }
+
+    private static float Volume(string level) => Scenes.Mixer.GetFloat(level, out float volume) ? volume : float.NaN;
 
     private static Beast[] Creatures() => Object.FindObjectsOfType<Beast>().Where(beast => beast != Player).ToArray();
 }
