@@ -14,12 +14,10 @@ namespace UnityEngine.InputSystem
         internal readonly List<string> bindings = new();
         private readonly List<(string path, Vector2 direction)> parts = new();
 
-        public string name { get; }
         public event Action<CallbackContext> performed;
 
         public InputAction(string name = null, string binding = null)
         {
-            this.name = name;
             if (binding != null) bindings.Add(binding);
         }
 
