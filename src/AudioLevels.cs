@@ -34,11 +34,11 @@ public class AudioLevels : MonoBehaviour
 
     /// <summary>
     /// Converts a linear 0–1 level to decibels, so 1 gives 0 dB and 0.5 about -6 dB. A level of 0
-    /// gives negative infinity.
+    /// gives the mixer's minimum, -80 dB.
     /// </summary>
     private float PercentVolumeToDecibels(float percentage)
     {
-        return Mathf.Log10(percentage) * 20;
+        return Mathf.Max(Mathf.Log10(percentage) * 20, -80);
     }
     public void SetSoundEffectVolumeLevel(float newLevel)
     {

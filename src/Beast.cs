@@ -42,6 +42,7 @@ public class Beast : MonoBehaviour
     
     public Vector2          moveDir;
     private bool            immobilized;
+    private int             immobilizations;
     private Beast           damageSource;
     private bool            abilityOnCooldown;
     private bool            fightPrimed;
@@ -197,8 +198,11 @@ public class Beast : MonoBehaviour
     private async void Immobilize(float time)
     {
         immobilized = true;
+        immobilizations++;
         spriteRenderer.color = new Color(0.7f, 0.7f, 0.7f);
         await Awaiters.Seconds(time);
+        // An overlapping, later immobilization keeps the creature still until it ends too.
+        if (--immobilizations > 0) return;
         spriteRenderer.color = Color.white;
         immobilized = false;
     }
@@ -281,7 +285,7 @@ public class Beast : MonoBehaviour
             var e = enemy.GetComponent<Beast>();
             if(e == null || e == this) continue;
             e.Immobilize(1.5f);
-            e.Health -= baseAttack;
+            e.InflictDamageTo(baseAttack, this);
         }
         await Awaiters.Seconds(2);
         Destroy(effect);
@@ -314,7 +318,7 @@ public class Beast : MonoBehaviour
         (sender as BeastProjectile).OnHitBeast -= OnPoisonHit;
         Destroy((sender as BeastProjectile).gameObject);
         target.Slow(5);
-        target.Health -= baseAttack * 2;
+        target.InflictDamageTo(baseAttack * 2, this);
     }
 
     private async void AbilityCooldown(int time)

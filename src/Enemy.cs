@@ -148,10 +148,10 @@ public class Enemy : MonoBehaviour
             AttackType targetAttack = target.GetAttack();
             AttackType me = beast.GetAttack();
 
-            // Integer division rounds down; with 10 health against 3 damage this is 3 hits, and
-            // damage of zero would throw.
-            int myTicksToKill = beast.Health / targetAttack.damage;
-            int theirTicksToKill = target.Health / me.damage;
+            // Rounded up to whole hits; with 10 health against 3 damage this is 4 hits, and damage
+            // of zero would throw.
+            int myTicksToKill = (beast.Health + targetAttack.damage - 1) / targetAttack.damage;
+            int theirTicksToKill = (target.Health + me.damage - 1) / me.damage;
 
             // Only a strictly faster loss flees, so equal hit counts keep attacking.
             return myTicksToKill < theirTicksToKill;

@@ -27,6 +27,7 @@ public class InterludeController : MonoBehaviour
     private int currentLine;
     private bool lineDone;
     private bool hitContinue;
+    private bool tapEnabled;
     private ContinueFunction onInterludeEnd;
 
 
@@ -139,9 +140,8 @@ public class InterludeController : MonoBehaviour
             Application.platform == RuntimePlatform.Android)
         {
             controlsText.text = "Tap to continue.";
-            // Each call adds another click entry, so repeated interludes on mobile stack listeners
-            // on the tap trigger.
-            EnableTap();
+            // The click entry is added by the first interlude only, so one tap continues once.
+            if (!tapEnabled) EnableTap();
         }
         else if (Gamepad.current != null)
         {
@@ -156,6 +156,7 @@ public class InterludeController : MonoBehaviour
         pointerClick.callback.AddListener(ctx => Continue());
 
         tap.triggers.Add(pointerClick);
+        tapEnabled = true;
     }
 
     private async void DisplayLine(string line)

@@ -96,6 +96,7 @@ namespace UnityEngine
         public static float Atan2(float y, float x) => MathF.Atan2(y, x);
         public static float Log10(float f) => MathF.Log10(f);
         public static int Min(int a, int b) => Math.Min(a, b);
+        public static float Max(float a, float b) => Math.Max(a, b);
     }
 
     public static class Random

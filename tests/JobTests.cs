@@ -41,6 +41,12 @@ public class JobTests
         Assert.Equal(new[] { "Hare", "Bat", "Toad" }, Options(look));
         Assert.Contains("Description: Quick on its feet, quicker to run.", look);
         Assert.Contains("Ability: Adrenaline Rush", look);
+
+        // On a phone, one tap after a later interlude's first line shows the second line.
+        Start(options: new[] { "--platform", "Android" });
+        Play();
+        Run("evolve", "click Wolf", "wait 1.6", "evolve", "click Bear", "wait 8");
+        Assert.StartsWith("I", Line(Run("click Tap", "wait 0.2"), "Interlude/Story"));
     }
 
     [Fact]
@@ -92,9 +98,15 @@ public class JobTests
         Assert.Empty(Object.FindObjectsOfType<BeastProjectile>());
         Assert.Contains(Creatures(), beast => beast.GetComponent<SpriteRenderer>().color.g == 1f && beast.Health < beast.MaximumHealth);
 
-        Run("wait 8", "evolve", "click Owl", "wait 1.6", "key space");
+        Run("wait 8", "evolve", "click Owl", "wait 1.6");
+        Beast prey = Creatures().OrderBy(beast => (beast.transform.position - Player.transform.position).sqrMagnitude).First();
+        Beast killer = null;
+        prey.Health = 1;
+        prey.OnDeath += (sender, by) => killer = by;
+        Run("key space");
+        Assert.Same(Player, killer);
         Assert.Single(Object.FindObjectsOfType<SpriteRenderer>(), sprite => sprite.name == "Screech effect(Clone)");
-        Assert.Contains(Creatures(), beast => beast.GetComponent<SpriteRenderer>().color.r == 0.7f);
+        Assert.Equal(0.7f, prey.GetComponent<SpriteRenderer>().color.r);
 
         Run("wait 10", "evolve", "click Bear", "wait 1.6");
         for (int line = 0; line < 7; line++) Run("key enter", "wait 0.2");
@@ -194,6 +206,7 @@ public class JobTests
         string look = Run("wait 2.1");
         Assert.StartsWith("It", Line(look, "Interlude/Story"));
         Assert.Equal("Essence: 10", Line(look, "Escape sequence(Clone)/Spirit/Essence"));
+        Assert.Equal(5, Camera.main.orthographicSize);
         SpiritController spirit = Object.FindObjectOfType<SpiritController>();
         for (int line = 0; line < 3; line++) Run("key enter", "wait 0.2");
         Run("wait 4");
@@ -241,6 +254,8 @@ public class JobTests
         Assert.Equal(1, Object.FindObjectsOfType<Slider>().Single(slider => slider.name == "Master").value);
         Run("slide Master 0.5");
         Assert.Equal(-6.02, Volume("masterVolume"), 2);
+        Run("slide Effects 0");
+        Assert.Equal(-80, Volume("sfxVolume"));
 
         Program.Start();
         Run("key enter", "wait 0.2", "click Menu");

@@ -32,8 +32,8 @@ public class RuleTests
     {
         Assert.True(Flees(hardMode: false, playerHealth: 18, enemyHealth: 8));
         Assert.False(Flees(hardMode: false, playerHealth: 12, enemyHealth: 14));
-        // The hunting hare's strong attack (9) needs one hit, the enemy's (6) two.
-        Assert.True(Flees(hardMode: true, playerHealth: 12, enemyHealth: 14));
+        // The hunting hare's strong attack (9) needs two hits, the enemy's (6) three.
+        Assert.True(Flees(hardMode: true, playerHealth: 13, enemyHealth: 14));
     }
 
     // A hunting hare meets a tier-0 enemy away from the others; true when the enemy turns away.

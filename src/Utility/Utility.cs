@@ -190,6 +190,7 @@ public class PanCameraTo : MonoBehaviour
         // Going from size 5 to 1 over 2 seconds gives a rate of 2 per second.
         rate = (originalSize - endSize) / time;
         await Awaiters.Seconds(time);
+        End();
     }
 
     private void Update()
@@ -200,7 +201,8 @@ public class PanCameraTo : MonoBehaviour
         cameraTransform.position = new Vector3(position.x, position.y, cameraTransform.position.z);
 
         panCamera.orthographicSize -= rate * Time.deltaTime;
-        // Once the size reaches zero, the starting size is restored and the component is removed.
+        // At the end time, or once the size reaches zero, the starting size is restored and the
+        // component is removed.
         if (panCamera.orthographicSize <= 0) {
             End();
         }
