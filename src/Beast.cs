@@ -262,14 +262,14 @@ public class Beast : MonoBehaviour
         float distance = float.PositiveInfinity;
         // Searches within radius 30 and compares squared distances, which gives the same ordering
         // as true distances.
-        foreach (var enemy in Physics2D.OverlapCircleAll(transform.position, 30))
+        foreach (var hit in Physics2D.OverlapCircleAll(transform.position, 30))
         {
-            var e = enemy.GetComponent<Beast>();
-            if(e == null || e == this) continue;
-            float dif = (e.gameObject.transform.position - transform.position).sqrMagnitude;
+            var enemy = hit.GetComponent<Beast>();
+            if(enemy == null || enemy == this) continue;
+            float dif = (enemy.gameObject.transform.position - transform.position).sqrMagnitude;
             if (dif < distance)
             {
-                closest = e;
+                closest = enemy;
                 distance = dif;
             }
         }
@@ -280,12 +280,12 @@ public class Beast : MonoBehaviour
     {
         AbilityCooldown(10);
         var effect = Instantiate(screechPrefab, transform.position, Quaternion.identity);
-        foreach (var enemy in Physics2D.OverlapCircleAll(transform.position,10))
+        foreach (var hit in Physics2D.OverlapCircleAll(transform.position,10))
         {
-            var e = enemy.GetComponent<Beast>();
-            if(e == null || e == this) continue;
-            e.Immobilize(1.5f);
-            e.InflictDamageTo(baseAttack, this);
+            var enemy = hit.GetComponent<Beast>();
+            if(enemy == null || enemy == this) continue;
+            enemy.Immobilize(1.5f);
+            enemy.InflictDamageTo(baseAttack, this);
         }
         await Awaiters.Seconds(2);
         Destroy(effect);
@@ -551,7 +551,7 @@ public class Beast : MonoBehaviour
     {
         fightPrimed       = false;
         Vector3 difVector = target.transform.position - transform.position;
-        var rb2d          = target.GetComponent<Rigidbody2D>();
+        var targetRb2d    = target.GetComponent<Rigidbody2D>();
         var currentType   = GetAttack();
         TextPopupsManager.Instance.ShowMessage(currentType.name, transform.position + new Vector3(-0.5F, -0.5F, 0),
             Color.yellow);
@@ -559,7 +559,7 @@ public class Beast : MonoBehaviour
         target.InflictDamageTo(currentType.damage, this);
         // The push is not normalized, so it grows with both damage and the distance between
         // centres.
-        rb2d.AddForce((6 * currentType.damage) * difVector);
+        targetRb2d.AddForce((6 * currentType.damage) * difVector);
     }
     
     public Beast DevouredBy {get; private set;}

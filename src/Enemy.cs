@@ -146,12 +146,12 @@ public class Enemy : MonoBehaviour
         {
             // Simple algorithm to decide whether or not the Beast should flee
             AttackType targetAttack = target.GetAttack();
-            AttackType me = beast.GetAttack();
+            AttackType myAttack = beast.GetAttack();
 
             // Rounded up to whole hits; with 10 health against 3 damage this is 4 hits, and damage
             // of zero would throw.
             int myTicksToKill = (beast.Health + targetAttack.damage - 1) / targetAttack.damage;
-            int theirTicksToKill = (target.Health + me.damage - 1) / me.damage;
+            int theirTicksToKill = (target.Health + myAttack.damage - 1) / myAttack.damage;
 
             // Only a strictly faster loss flees, so equal hit counts keep attacking.
             return myTicksToKill < theirTicksToKill;
