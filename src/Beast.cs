@@ -305,7 +305,7 @@ public class Beast : MonoBehaviour
         var dir        = (target.gameObject.transform.position - pos).normalized;
         float angle        = Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg;
         var poisonBall = Instantiate(poisonPrefab, pos,
-            Quaternion.AngleAxis((angle), Vector3.forward));
+            Quaternion.AngleAxis(angle, Vector3.forward));
         var script = poisonBall.GetComponent<BeastProjectile>();
         poisonBall.transform.localScale *= gameObject.transform.localScale.x;
         script.OnHitBeast += OnPoisonHit;
@@ -588,8 +588,7 @@ public class Beast : MonoBehaviour
     public void PermanentlyDevour(Beast target)
     {
         // Tier 1 gives (1 + 1) * 50 = 100 essence points.
-        int val = target.Tier + 1;
-        EssencePoints += val * 50;
+        EssencePoints += (target.Tier + 1) * 50;
         OnPermanentlyDevour?.Invoke(this, target);
     }
 }

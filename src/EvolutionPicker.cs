@@ -35,7 +35,7 @@ public class EvolutionPicker : MonoBehaviour
         for (int i = 0; i < options.Count; i++)
         {
             var option = options[i];
-            GameObject currentOption = Instantiate(optionPrefab, new Vector3(0, 0, 0), gameObject.transform.rotation,
+            GameObject currentOption = Instantiate(optionPrefab, Vector3.zero, gameObject.transform.rotation,
                 optionHolder.transform);
             // Offsets by i - 1 so the second option sits at the centre.
             currentOption.transform.localPosition = new Vector3((i - 1) * morphGap, 0, 0);

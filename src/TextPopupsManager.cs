@@ -27,7 +27,7 @@ public class TextPopupsManager : MonoBehaviour
 
     public void ShowMessage(string msg, Vector2 location, Color color)
     {
-        GameObject instance = Instantiate(textPrefab, (Vector3)location, Quaternion.identity);
+        GameObject instance = Instantiate(textPrefab, location, Quaternion.identity);
 
         // Each popup drifts mostly upward with a small random sideways slant between -0.2 and 0.2.
         instance.GetComponent<TextPopup>().Initialize(msg, textSpeed, new Vector2(Random.Range(-0.2f, 0.2f), 1), color, fadeTime);

@@ -110,8 +110,7 @@ public class DissolveOnDeath : MonoBehaviour
 
     private void Start()
     {
-        var deathEvent = GetComponent<Beast>();
-        deathEvent.OnDeath += (source, beast) => Dissolve();
+        GetComponent<Beast>().OnDeath += (source, beast) => Dissolve();
     }
 
     private void Dissolve()
