@@ -5,7 +5,7 @@ using Xunit;
 using static Game;
 
 /// <summary>
-/// The rules the jobs rest on, related cases together.
+/// The rules that play rests on, related cases together.
 /// </summary>
 public class RuleTests
 {

@@ -9,9 +9,9 @@ using Xunit;
 using static Game;
 
 /// <summary>
-/// One test a job, each as a player would go through it.
+/// One test for each part of the game, played as a player would play it.
 /// </summary>
-public class JobTests
+public class PlayTests
 {
     [Fact]
     public void TitleScreenStartsTheGame()
